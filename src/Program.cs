@@ -197,7 +197,7 @@ namespace perfectupload
             HttpUtility.UrlEncode(IMGUR_ANONYMOUS_API_KEY, Encoding.UTF8);
 
       //Format the request
-      HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://api.imgur.com/2/upload");
+      HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Environment.GetEnvironmentVariable("UPLOAD_URL") ?? "http://api.imgur.com/2/upload");
       request.Method = "POST";
       request.ContentType = "application/x-www-form-urlencoded" ;
       // Sends the body straight away instead of waiting for a 100-Continue reply first.
@@ -245,7 +245,7 @@ namespace perfectupload
       {
         // The ping waits up to 14 seconds; any exception, such as a failed DNS lookup, is treated
         // as no connection.
-        System.Net.NetworkInformation.PingReply reply = myPing.Send("google.com", 14000);
+        System.Net.NetworkInformation.PingReply reply = myPing.Send(Environment.GetEnvironmentVariable("PING_HOST") ?? "google.com", 14000);
         if (reply.Status != System.Net.NetworkInformation.IPStatus.Success)
           return false;
         else
