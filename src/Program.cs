@@ -30,6 +30,7 @@ namespace perfectupload
     public static BackgroundWorker bw = new BackgroundWorker();
     
     public static bool uploadcomplete = false;
+    public static bool uploadfailed = false;
     
     public static string temp="";
     public static finish splashForm;
@@ -149,8 +150,21 @@ namespace perfectupload
     }
     static void bw_DoWork()
     {
-      PostToImgur(temp+"temp123.jpg", "YOUR_IMGUR_API_KEY"); //for imgur supplied with your API key
-      System.IO.File.Delete(temp+"temp123.jpg");
+      // An exception here would end the process unseen, so an upload error only sets uploadfailed,
+      // which the finish form shows; the temp file goes either way, so no later run uploads it.
+      try
+      {
+        PostToImgur(temp+"temp123.jpg", "YOUR_IMGUR_API_KEY"); //for imgur supplied with your API key
+      }
+      catch (Exception)
+      {
+        uploadfailed=true;
+        return;
+      }
+      finally
+      {
+        System.IO.File.Delete(temp+"temp123.jpg");
+      }
       // The flag is set before the clipboard write, so anything watching it can see true slightly
       // before the link is available.
       uploadcomplete=true;

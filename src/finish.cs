@@ -4,7 +4,8 @@ using System.Windows.Forms;
 
 namespace perfectupload
 {
-  //Shown while the upload thread works; closes itself a few seconds after the link is ready
+  //Shown while the upload thread works; closes itself a few seconds after the link is ready, or
+  //shows the error when the upload fails
   class finish : Form
   {
     Label message;
@@ -26,7 +27,7 @@ namespace perfectupload
       message.Text="Uploading your image...";
       Controls.Add(message);
 
-      //watches Program.uploadcomplete, which the upload thread sets
+      //watches Program.uploadcomplete and Program.uploadfailed, which the upload thread sets
       timer=new Timer();
       timer.Interval=200;
       timer.Tick+=timer_Tick;
@@ -38,6 +39,12 @@ namespace perfectupload
       if(shown)
       {
         timer.Stop();
+        Close();
+      }
+      else if(Program.uploadfailed)
+      {
+        timer.Stop();
+        MessageBox.Show("ERROR! Couldn't upload");
         Close();
       }
       else if(Program.uploadcomplete)

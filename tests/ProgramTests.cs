@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -28,6 +29,26 @@ namespace perfectupload.Tests
         Environment.SetEnvironmentVariable("UPLOAD_URL", null);
         File.Delete(path);
         host.Stop();
+      }
+    }
+
+    [Fact]
+    public void FailedUploadSetsUploadFailedAndRemovesTheTempFile()
+    {
+      // nothing listens on this port, so the upload fails
+      Environment.SetEnvironmentVariable("UPLOAD_URL", "http://127.0.0.1:8182/2/upload");
+      Program.temp = Path.GetTempPath();
+      File.WriteAllBytes(Program.temp + "temp123.jpg", new byte[] { 1 });
+      try
+      {
+        typeof(Program).GetMethod("bw_DoWork", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        Assert.True(Program.uploadfailed);
+        Assert.False(File.Exists(Program.temp + "temp123.jpg"));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("UPLOAD_URL", null);
+        Program.uploadfailed = false;
       }
     }
 
