@@ -228,6 +228,8 @@ namespace perfectupload
       Stream s = response.GetResponseStream();
       StreamReader readStream = new StreamReader(s);
       string dataString = readStream.ReadToEnd();
+      readStream.Close();
+      response.Close();
 
       StringReader sr = new StringReader(dataString);
       Console.WriteLine(dataString);
