@@ -133,7 +133,7 @@ namespace perfectupload
         }
         
         
-        splashForm= new finish(); // Show CompleteFrm
+        splashForm= new finish(); // Show the finish form
         Application.Run(splashForm);
         
 
