@@ -45,7 +45,7 @@ namespace perfectupload
       }
 
       string specialFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-      string appName=System.Reflection.Assembly.GetExecutingAssembly().GetName().Name.ToString();
+      string appName=System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
       string myAppFolder =specialFolder+"\\"+appName;
 
 
@@ -241,7 +241,7 @@ namespace perfectupload
         while (reader.Read())
         {
           //check the names in the XML response properly.
-          if (reader.Name.ToString() == "original" && reader.NodeType == XmlNodeType.Element)
+          if (reader.Name == "original" && reader.NodeType == XmlNodeType.Element)
           {
             // After the opening "original" element, one more Read moves onto its text node, so
             // Value holds the link text rather than an empty element value.
